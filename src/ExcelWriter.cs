@@ -1,3 +1,4 @@
+using Exports.Excel.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +14,6 @@ namespace Exports.Excel
     public class ExcelWriter
     {
         private const int ASCII_A = 65;
-        private const int COUNT_HEADER_ROWS = 3;
         private const int MAX_GROUP_LEVEL = 7;
         private const double DEFAULT_ROW_HEIGHT = 15;
 
@@ -155,22 +155,20 @@ namespace Exports.Excel
         /// <param name="cellNumber">Номер ячейки</param>
         public static string NumberToAlphaCell(int cellNumber)
         {
-            int rest = 0;
             List<char> res = new List<char>();
 
             do
             {
                 // 0 -> A ; 25 -> Z
                 int cur = cellNumber % 26;
-                res.Add(Convert.ToChar(ASCII_A + cur + rest));
+                res.Add(Convert.ToChar(ASCII_A + cur));
 
                 // обработка следующей цифры
-                cellNumber = cellNumber / 26;
-                // Once a higher digit is left over, it is shifted down by one, which gives
-                // bijective base 26.
-                rest = cellNumber >= 26 ? 0 : -1;
+                // Each higher digit is shifted down by one, which gives bijective base 26:
+                // 26 -> AA, 701 -> ZZ, 702 -> AAA.
+                cellNumber = cellNumber / 26 - 1;
             }
-            while (cellNumber > 0);
+            while (cellNumber >= 0);
 
             res.Reverse();
 
@@ -191,20 +189,19 @@ namespace Exports.Excel
             int rowIndex = title1 == null ? 1 : 2;
 
             ColumnsCaptions(excelDataRowInfos, rowIndex);
-            FillRows(excelDataRowInfos);
+            FillRows(excelDataRowInfos, rowIndex + 1);
 
             AddEndDocument(title1, excelDataRowInfos.ColumnsCount);
         }
 
-        private void FillRows(IExcelDataRowInfos excelDataRowInfos)
+        private void FillRows(IExcelDataRowInfos excelDataRowInfos, int firstRow)
         {
             var endRow = excelDataRowInfos.RowCount;
 
-            endRow += COUNT_HEADER_ROWS;
+            endRow += firstRow;
 
-            // Data rows start at row 3. Without a title that leaves row 2 empty, while the
-            // dimension ref is computed as RowCount+1.
-            for (int rowNumber = COUNT_HEADER_ROWS; rowNumber < endRow; rowNumber++)
+            // Data rows follow the caption row: from row 3 with a title, from row 2 without.
+            for (int rowNumber = firstRow; rowNumber < endRow; rowNumber++)
             {
                 string[] rowStringsValues = excelDataRowInfos.NextRow();
 

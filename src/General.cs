@@ -1,6 +1,3 @@
-using Hefesto.Constantes;
-using Hefesto.Utils;
-
 namespace Exports.Excel
 {
     /// <summary>

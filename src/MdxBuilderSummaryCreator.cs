@@ -30,7 +30,7 @@ namespace Exports.Excel
 
             if (rows.Length != 0)
             {
-                for (var i = 0; i < rows.Length; i++)
+                for (var i = 0; i <= rows.Length; i++)
                 {
                     clone = builder.CloneWithoutRows();
                     if (tmpRows.Count > 0)
@@ -39,8 +39,7 @@ namespace Exports.Excel
                     }
                     list.Add(clone.Build());
 
-                    // With N row elements the loop makes N queries, for prefixes 0 to N-1. The
-                    // full query is expected to come from the caller.
+                    // With N row elements the loop makes N + 1 queries, for prefixes 0 to N.
                     if (tmpRows.Count >= rows.Length)
                     {
                         break;

@@ -1,9 +1,12 @@
 using Dashboard.OLAP.DAL;
 using Microsoft.AnalysisServices.AdomdClient;
+using Exports.Excel.Data;
 using OLAP.Mdx;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Exports.Excel
@@ -11,6 +14,7 @@ namespace Exports.Excel
     public class MdxToExcelConverter
     {
         public const string EXCEL_FILE_EXTENSION = ".xlsx";
+        public const string TEMPLATE_RESOURCE = "Exports.Excel.Resources.Template.xlsx";
         IMdxBuilder baseBuilder;
         FileInfo fileInfo;
         string olapConnectionString;
@@ -41,6 +45,15 @@ namespace Exports.Excel
             this.fileInfo = CreateFileName(filename);
             this.columnHeders = columnHeaders;
             this.title = title;
+        }
+
+        /// <summary>
+        /// Runs the builder's query and one query per shorter prefix of its rows, for the subtotals.
+        /// </summary>
+        public MdxToExcelConverter(string olapConnectionString, IMdxBuilder builder, string filename = null, string title = null, Dictionary<string, string> columnHeaders = null)
+            : this(olapConnectionString, MdxBuilderSummaryCreator.CreateSummaryRequests(builder), filename, title, columnHeaders)
+        {
+            this.baseBuilder = builder;
         }
 
         public Task<string> ConvertAsync()
@@ -75,6 +88,14 @@ namespace Exports.Excel
                     // Exceptions from the queries are only printed to the console and then
                     // swallowed.
                     var dt = tableBuilder.Build();
+
+                    if (dt != null)
+                    {
+                        FileInfo file = ResourceManager.CopyResourceToFile(TEMPLATE_RESOURCE, fileInfo.FullName);
+                        string[] captions = dt.Columns.Cast<DataColumn>().Select(c => c.Caption).ToArray();
+                        ExcelWorkbookCreator.AddSheet1ToArchive(file, new DataTableExcelDataRowInfos(dt, captions, tableBuilder.DimentionsCount), title);
+                        result = file.FullName;
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -1,0 +1,10 @@
+namespace OLAP.Mdx
+{
+    public class MdxBuilderFactory
+    {
+        public IMdxBuilder Create()
+        {
+            return new MdxBuilder();
+        }
+    }
+}
