@@ -6,23 +6,16 @@ namespace OLAP.Mdx.MdxElements
     /// <summary>
     /// The non-empty cross product of its elements: NON EMPTY a * b.
     /// </summary>
-    public class MdxNonEmpty : IMdxElement
+    public class MdxNonEmpty : TypedMdxElement
     {
-        readonly IMdxElement[] elements;
-
         public MdxNonEmpty(params IEnumerable<IMdxElement> elements)
+            : base(elements)
         {
-            this.elements = elements.ToArray();
         }
 
-        public IEnumerable<IMdxElement> GetChildren()
+        public override string GetMdx()
         {
-            return elements;
-        }
-
-        public string GetMdx()
-        {
-            return "NON EMPTY " + string.Join(" * ", elements.Select(e => e.GetMdx()));
+            return "NON EMPTY " + string.Join(" * ", GetChildren().Select(e => e.GetMdx()));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace OLAP.Mdx.MdxElements
             return elements;
         }
 
-        public string GetMdx()
+        public virtual string GetMdx()
         {
             return "{" + string.Join(", ", elements.Select(e => e.GetMdx())) + "}";
         }
