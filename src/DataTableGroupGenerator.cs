@@ -22,8 +22,8 @@ namespace Exports.Excel
         {
             if (testRange == null)
             {
-                // The default range spans from 0 to the row count, which is one past the last
-                // index.
+                // Ranges hold row indexes shifted by one, so the default range from 0 to the row
+                // count spans every row.
                 testRange = new RowRange(0, 0, dt.Rows.Count);
             }
 
@@ -32,7 +32,7 @@ namespace Exports.Excel
                 var rr =
                     dt
                     .AsEnumerable()
-                    .Where(r => dt.Rows.IndexOf(r) >= testRange.FirstRow && dt.Rows.IndexOf(r) <= testRange.LastRow)
+                    .Where(r => dt.Rows.IndexOf(r) + 1 >= testRange.FirstRow && dt.Rows.IndexOf(r) + 1 <= testRange.LastRow)
                     .Where(r => !(r[currentDim + 1] is DBNull))
                     .GroupBy(r => r[currentDim])
                     .Select(d => new RowRange(currentDim + 1, dt.Rows.IndexOf(d.First()) + 1, dt.Rows.IndexOf(d.Last()) + 1))

@@ -46,8 +46,8 @@ namespace Exports.Excel.Asistencia
         }
 
         /// <summary>
-        /// Returns null if the file is missing, since the exception is swallowed before the list is
-        /// created.
+        /// Throws FileNotFoundException if the file is missing; an unreadable row's error also
+        /// reaches the caller.
         /// </summary>
         public List<Marcaciones> ReadExcel_DataSource()
         {
@@ -118,6 +118,7 @@ namespace Exports.Excel.Asistencia
                 }
                 catch
                 {
+                    throw;
                 }
             }
             return lstMarcaciones;

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using Xunit;
 
 namespace Exports.Excel.Tests
@@ -26,6 +27,22 @@ namespace Exports.Excel.Tests
             Assert.True(new RowRange(1, 2, 5) != null);
             Assert.True((RowRange)null == null);
             Assert.Equal(new RowRange(1, 2, 5).GetHashCode(), new RowRange(1, 2, 5).GetHashCode());
+        }
+
+        [Fact]
+        public void NestedGroupsStayInsideTheirParentRange()
+        {
+            var dt = new DataTable();
+            dt.Columns.Add("City");
+            dt.Columns.Add("Shop");
+            dt.Columns.Add("Product");
+            dt.Rows.Add("Brest", "Fortress", "Bread");
+            dt.Rows.Add("Brest", "Mall", "Milk");
+            dt.Rows.Add("Minsk", "Fortress", "Bread");
+            dt.Rows.Add("Minsk", "Nemiga", "Milk");
+
+            Assert.Equal(new[] { "2(1:1)", "2(2:2)", "1(1:2)", "2(3:3)", "2(4:4)", "1(3:4)" },
+                Array.ConvertAll(DataTableGroupGenerator.Generate(dt, 3), r => r.ToString()));
         }
 
         [Fact]
