@@ -240,8 +240,7 @@ namespace Exports.Excel
             for (var j = 0; j < excelDataRowInfos.ColumnsCount; j++)
             {
                 writer.WriteLine("<c r=\"{0}{1}\" t=\"s\">", NumberToAlphaCell(j), beginRowWithTitle);
-                string value = excelDataRowInfos.ColumnsCaptions[j];
-                WriteStringValue(value);
+                WriteStringValue(excelDataRowInfos.ColumnsCaptions[j]);
                 writer.WriteLine("</c>");
             }
             writer.WriteLine("</row>");

@@ -110,8 +110,7 @@ namespace Exports.Excel
         {
             // This requires the target directory to exist and the file name without extension to
             // be non-blank.
-            var result = fi.Directory.Exists && !String.IsNullOrWhiteSpace(Path.GetFileNameWithoutExtension(fi.Name));
-            return result;
+            return fi.Directory.Exists && !String.IsNullOrWhiteSpace(Path.GetFileNameWithoutExtension(fi.Name));
         }
 
         private FileInfo CreateFileName(string filename)
@@ -122,9 +121,7 @@ namespace Exports.Excel
                 filename += EXCEL_FILE_EXTENSION;
             }
 
-            FileInfo result = new FileInfo(filename);
-
-            return result;
+            return new FileInfo(filename);
         }
     }
 

@@ -144,8 +144,7 @@ begin catch
 drop table #olap_results;");
 
 
-            string sqlCommand = sqlBuilder.ToString();
-            return sqlCommand;
+            return sqlBuilder.ToString();
         }
 
         private static string EscapeBrackets(string value)
