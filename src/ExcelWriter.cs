@@ -177,21 +177,21 @@ namespace Exports.Excel
 
         public void AddWorkSheet1(IExcelDataRowInfos excelDataRowInfos, string title)
         {
-            string title1 = string.IsNullOrWhiteSpace(title) ? null : title.Trim();
-            AddStartDocument(excelDataRowInfos, title1);
+            string trimmedTitle = string.IsNullOrWhiteSpace(title) ? null : title.Trim();
+            AddStartDocument(excelDataRowInfos, trimmedTitle);
 
-            if (title1 != null)
+            if (trimmedTitle != null)
             {
-                AddTitle(title1, excelDataRowInfos.ColumnsCount);
+                AddTitle(trimmedTitle, excelDataRowInfos.ColumnsCount);
             }
 
             // The caption row comes right after the title, or is row 1 when there is no title.
-            int rowIndex = title1 == null ? 1 : 2;
+            int rowIndex = trimmedTitle == null ? 1 : 2;
 
             ColumnsCaptions(excelDataRowInfos, rowIndex);
             FillRows(excelDataRowInfos, rowIndex + 1);
 
-            AddEndDocument(title1, excelDataRowInfos.ColumnsCount);
+            AddEndDocument(trimmedTitle, excelDataRowInfos.ColumnsCount);
         }
 
         private void FillRows(IExcelDataRowInfos excelDataRowInfos, int firstRow)
@@ -246,14 +246,14 @@ namespace Exports.Excel
             writer.WriteLine("</row>");
         }
 
-        private void AddStartDocument(IExcelDataRowInfos excelDataRowInfos, string title1)
+        private void AddStartDocument(IExcelDataRowInfos excelDataRowInfos, string title)
         {
             writer.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>");
             writer.WriteLine("<worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\" xmlns:mc=\"http://schemas.openxmlformats.org/markup-compatibility/2006\" mc:Ignorable=\"x14ac\" xmlns:x14ac=\"http://schemas.microsoft.com/office/spreadsheetml/2009/9/ac\">");
             // summaryBelow=0 puts the outline toggles above each group, to suit the order of the
             // total rows.
             writer.WriteLine("<sheetPr><outlinePr summaryBelow=\"0\"/></sheetPr>");
-            writer.WriteLine("<dimension ref=\"A1:{0}{1}\"/>", NumberToAlphaCell(excelDataRowInfos.ColumnsCount - 1), excelDataRowInfos.RowCount + (title1 == null ? 1 : 2));
+            writer.WriteLine("<dimension ref=\"A1:{0}{1}\"/>", NumberToAlphaCell(excelDataRowInfos.ColumnsCount - 1), excelDataRowInfos.RowCount + (title == null ? 1 : 2));
             writer.WriteLine("<sheetViews>");
             writer.WriteLine("<sheetView tabSelected=\"1\" workbookViewId=\"0\">");
             writer.WriteLine("<selection activeCell=\"A1\" sqref=\"A1\"/>");
